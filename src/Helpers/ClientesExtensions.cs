@@ -10,7 +10,7 @@ namespace IXTEREN.Lib.Gmud.Helpers
     /// </summary>
     public static class ClientesExtensions
     {
-        public static bool IsValidClient(string clientName)
+        public static bool IsValidClient(this string clientName)
         {
             return TryParseCliente(clientName, out var _);
         }
@@ -19,7 +19,7 @@ namespace IXTEREN.Lib.Gmud.Helpers
         /// These three names are aliases and are rewritten to the enum member name before parsing.
         /// Any parse failure gives false with a null result.
         /// </summary>
-        public static bool TryParseCliente(string clientName, out Clientes? cliente)
+        public static bool TryParseCliente(this string clientName, out Clientes? cliente)
         {
 
             // Busca os nomes corretos das siglas de clientes.
@@ -53,7 +53,7 @@ namespace IXTEREN.Lib.Gmud.Helpers
         /// </summary>
         /// <param name="licenca"></param>
         /// <returns></returns>
-        public static Clientes DefineSiglaCliente(string licenca)
+        public static Clientes DefineSiglaCliente(this string licenca)
         {
             TokenService.ClientInfo? clientInfo;
 

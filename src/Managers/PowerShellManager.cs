@@ -1,3 +1,4 @@
+using Polly;
 using Microsoft.Extensions.Logging;
 using System.Collections.ObjectModel;
 using System.Management.Automation;

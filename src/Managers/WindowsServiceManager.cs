@@ -20,7 +20,7 @@ namespace IXTEREN.Lib.Gmud.Managers
             _powerShellManager = powerShellManager;
         }
 
-        private static string EscapeQuotes(string value)
+        internal static string EscapeQuotes(string value)
         {
             return (value ?? string.Empty).Replace("'", "''");
         }

@@ -3,7 +3,6 @@ using System.Management.Automation;
 using IXTEREN.Lib.Gmud.Interfaces;
 using IXTEREN.Lib.Gmud.Managers;
 using IXTEREN.Lib.Gmud.Models;
-using IXTEREN.Lib.Gmud.Services.Interfaces;
 using JD;
 using JD.Clientes;
 using JD.Util;

@@ -1,5 +1,5 @@
 using IXTEREN.Lib.Gmud.Helpers;
-using JD.Clientes.Sigla;
+using static JD.Clientes.Sigla;
 using System.Text.RegularExpressions;
 
 namespace IXTEREN.Lib.Gmud.Validators
