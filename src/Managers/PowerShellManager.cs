@@ -102,9 +102,10 @@ namespace IXTEREN.Lib.Gmud.Managers
                 // characters throws here.
                 description = $"{script.Substring(0, 5)} ... {script.Substring(script.Length - 5, 5)}";
             }
-            // Commands are cleared first because the shared PowerShell instance keeps the previous
-            // call's commands.
+            // Commands and streams are cleared first because the shared PowerShell instance keeps
+            // the previous call's commands and errors.
             _powershell.Commands.Clear();
+            _powershell.Streams.ClearStreams();
             _powershell.AddScript(script);
 
             try
