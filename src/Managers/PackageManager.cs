@@ -223,14 +223,11 @@ namespace IXTEREN.Lib.Gmud.Managers
 
             var packageName = $"{solutionName}-{_appSettings.AmbienteAtual.SiglaCliente}-v{version}-{branch}";
 
-            var zipFileName = $"{solutionName}-{version}-{branch}.zip";
-            var zipFilePath = Path.Combine(_appSettings.AmbienteAtual.DiretorioGMUD_Entregas, zipFileName);
-
             var extractPath = Path.Combine(_appSettings.AmbienteAtual.DiretorioGMUD_Entregas, $"{solutionName}-{version}-{branch}");
             var extractedSubFolderName = Path.Combine(extractPath, packageName);
 
             _logger.LogDebug("ZipFilePath: {ZipFilePath} - ExtractPath: {ExtractPath}", path, extractPath);
-            ZipFile.ExtractToDirectory(zipFilePath, extractPath);
+            ZipFile.ExtractToDirectory(path, extractPath);
             _logger.LogInformation("Fim extração do arquivo");
 
 

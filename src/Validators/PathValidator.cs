@@ -12,7 +12,7 @@ namespace IXTEREN.Lib.Gmud.Validators
         /// </summary>
         private static readonly string BaseUrlPattern = @"^https:\/\/sistema\.entregas\.example\/Entregas\/";
         private static readonly string ClientNamePattern = @"(?<ClientName>[A-Za-z0-9_\-]+)";
-        private static readonly string SolutionNamePattern = @"(?<SolutionName>[A-Za-z0-9_\-]+)";
+        private static readonly string SolutionNamePattern = @"(?<SolutionName>[A-Za-z0-9_\-\.]+)";
         private static readonly string VersionPattern = @"(?<Version>[0-9]+\.[0-9]+\.[0-9]+\.[0-9]+)";
         private static readonly string BranchPattern = @"(?<Branch>[A-Za-z0-9_\-]+)";
         private static readonly string FileExtensionPattern = @"\.zip$";

@@ -68,6 +68,12 @@ public sealed class Cenario : IDisposable
     private PowerShellManager? _powerShell;
     private UserManager? _usuarios;
     private IisManager? _iis;
+    private PackageManager? _pacotes;
+
+    /// <summary>
+    /// Serves the packages that DownloadManager asks for.
+    /// </summary>
+    public Servidor Servidor { get; } = new();
 
     public Cenario(Sigla.Clientes cliente)
     {
@@ -92,6 +98,8 @@ public sealed class Cenario : IDisposable
     public UserManager Usuarios => _usuarios ??= new(AppSettings, new Respostas(p => Entrada.GetMaskedInput(p)), Log.De<UserManager>());
     public IisManager Iis => _iis ??= new(AppSettings, Usuarios, PowerShell, Log.De<IisManager>());
     public WindowsServiceManager Servicos => new(Log.De<WindowsServiceManager>(), PowerShell);
+    public PackageManager Pacotes => _pacotes ??= new(Log.De<PackageManager>(), AppSettings,
+        new DownloadManager(new HttpClient(Servidor), Log.De<DownloadManager>()), Iis, PowerShell);
 
     /// <summary>
     /// A value read back through PowerShell, as the project's own scripts see it.
@@ -108,4 +116,31 @@ public sealed class Cenario : IDisposable
         _powerShell?.Dispose();
         Directory.Delete(Raiz, true);
     }
+}
+
+/// <summary>
+/// Answers each request with the bytes kept for its URL, or 404.
+/// </summary>
+public sealed class Servidor : HttpMessageHandler
+{
+    public Dictionary<string, byte[]> Arquivos { get; } = [];
+    public int Pedidos { get; private set; }
+
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        Pedidos++;
+        return Task.FromResult(Arquivos.TryGetValue(request.RequestUri!.ToString(), out var bytes)
+            ? new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new ByteArrayContent(bytes) }
+            : new HttpResponseMessage(System.Net.HttpStatusCode.NotFound));
+    }
+}
+
+public sealed record Opcoes(string Path) : IGmudOptions
+{
+    public string? Ambiente { get; init; }
+    public bool? RecyclePool { get; init; }
+    public bool? RestartPool { get; init; }
+    public bool? Backup { get; init; }
+    public bool? SobrescreverDownload { get; init; }
+    public ProdutoIXTEREN? EProdutoIXTEREN { get; init; }
 }
