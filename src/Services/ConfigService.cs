@@ -175,9 +175,7 @@ public class ConfigService(
     public void ConfigurarProdutos()
     {
         _logger.LogInformation("Inicio configuração produtos");
-        // The Cartao access path is prompted under Cartao_Back, but CriarDiretorios creates it
-        // under Cartao, so a client with only Cartao may get no access folder.
-        if (_ambiente!.UsarNovoAcesso && _ambiente.SiglaCliente.PossuiProduto(ProdutoIXTEREN.IXTEREN_Cartao_Back) && string.IsNullOrWhiteSpace(_ambiente.DiretorioWebAppAcessoCartao))
+        if (_ambiente!.UsarNovoAcesso && _ambiente.SiglaCliente.PossuiProduto(ProdutoIXTEREN.IXTEREN_Cartao) && string.IsNullOrWhiteSpace(_ambiente.DiretorioWebAppAcessoCartao))
         {
             _ambiente.DiretorioWebAppAcessoCartao = _userInputService.GetValidPath("Informe o diretório do WebAppAcessoCartao: ");
         }

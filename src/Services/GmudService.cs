@@ -124,10 +124,8 @@ public class GmudService : IInstallService
     public void ConfigurarProdutos()
     {
         // Each product prompts only for folders that are still empty, so values already configured
-        // are never overwritten. Note that this line tests ConsignadoCartaoBack while setting the
-        // access folder, whereas ValidarConfiguracaoAmbiente checks that folder under
-        // ConsignadoCartaoAcesso.
-        if (_ambiente.SiglaCliente.PossuiProduto(ProdutoIXTEREN.ConsignadoCartaoBack) && string.IsNullOrWhiteSpace(_ambiente.DiretorioWebAppAcessoCartao))
+        // are never overwritten.
+        if (_ambiente.SiglaCliente.PossuiProduto(ProdutoIXTEREN.ConsignadoCartaoAcesso) && string.IsNullOrWhiteSpace(_ambiente.DiretorioWebAppAcessoCartao))
             _ambiente.DiretorioWebAppAcessoCartao = _userInputService.GetValidPath("Informe o diretório do WebAppAcessoCartao: ");
 
         if (_ambiente.SiglaCliente.PossuiProduto(ProdutoIXTEREN.ConsignadoCartaoBack) && string.IsNullOrWhiteSpace(_ambiente.DiretorioWebAppBackCartao))

@@ -45,6 +45,12 @@ public sealed class Respostas(Func<string, string> responder) : IUserInputServic
         return responder(prompt);
     }
 
+    /// <summary>
+    /// The answer of the first text the prompt contains; any other prompt fails the test.
+    /// </summary>
+    public static Respostas Para(params (string Trecho, string Resposta)[] respostas) =>
+        new(prompt => respostas.First(r => prompt.Contains(r.Trecho)).Resposta);
+
     public string GetInput(string prompt) => Responder(prompt);
     public string GetValidPath(string prompt) => Responder(prompt);
     public string GetRequiredInput(string prompt) => Responder(prompt);
