@@ -1,6 +1,7 @@
 using IXTEREN.Lib.Gmud.Models;
 using JD.Util.Helpers;
 using Microsoft.Extensions.Logging;
+using System.Management.Automation;
 
 namespace IXTEREN.Lib.Gmud.Managers
 {
@@ -79,7 +80,7 @@ namespace IXTEREN.Lib.Gmud.Managers
         /// <summary>
         /// The description names the pool alone, so the user's password never reaches the log.
         /// </summary>
-        private List<System.Management.Automation.PSObject> ExecutarNoPool(string script, string? pool, string acao)
+        private List<PSObject> ExecutarNoPool(string script, string? pool, string acao)
         {
             try
             {

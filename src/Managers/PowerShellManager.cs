@@ -1,5 +1,5 @@
-using Polly;
 using Microsoft.Extensions.Logging;
+using Polly;
 using System.Collections.ObjectModel;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
