@@ -60,13 +60,17 @@ namespace IXTEREN.Lib.Gmud.Managers
             // With no username the credential is omitted and New-Service uses its default account;
             // otherwise the secret must be non-null.
             var credentialScript = string.IsNullOrEmpty(username) ? "" : $"-Credential (New-Object PSCredential ('{EscapeQuotes(username)}', (ConvertTo-SecureString '{EscapeQuotes(secret.ToPlainString())}' -AsPlainText -Force)))";
+            // The executable path is quoted so that Windows reads a path with spaces as one file.
             var script = $@"
-                New-Service -Name '{EscapeQuotes(serviceName)}' -DisplayName '{EscapeQuotes(displayName)}' -Description '{EscapeQuotes(description)}' -BinaryPathName '{EscapeQuotes(exePath)}' {credentialScript} -StartupType Automatic";
+                New-Service -Name '{EscapeQuotes(serviceName)}' -DisplayName '{EscapeQuotes(displayName)}' -Description '{EscapeQuotes(description)}' -BinaryPathName '""{EscapeQuotes(exePath)}""' {credentialScript} -StartupType Automatic";
             
             try
             {
-                _powerShellManager.ExecuteScript(script);
-                _logger.LogInformation("Serviço '{ServiceName}' criado com sucesso.", serviceName);
+                _powerShellManager.ExecuteScript(script, out bool hadErros);
+                if (!hadErros)
+                {
+                    _logger.LogInformation("Serviço '{ServiceName}' criado com sucesso.", serviceName);
+                }
             }
             catch (Exception ex)
             {
@@ -75,15 +79,17 @@ namespace IXTEREN.Lib.Gmud.Managers
         }
 
         /// <summary>
-        /// Logs success even when the script reported non-terminating errors, because the error
-        /// flag is not checked here.
+        /// Success is logged only when no errors were reported.
         /// </summary>
         public void StartService(string serviceName)
         {
             try
             {
-                _powerShellManager.ExecuteScript($"Start-Service -Name '{EscapeQuotes(serviceName)}'");
-                _logger.LogInformation("Serviço '{ServiceName}' iniciado com sucesso.", serviceName);
+                _powerShellManager.ExecuteScript($"Start-Service -Name '{EscapeQuotes(serviceName)}'", out bool hadErros);
+                if (!hadErros)
+                {
+                    _logger.LogInformation("Serviço '{ServiceName}' iniciado com sucesso.", serviceName);
+                }
             }
             catch (Exception ex)
             {
@@ -93,7 +99,7 @@ namespace IXTEREN.Lib.Gmud.Managers
         }
 
         /// <summary>
-        /// Unlike StartService, success is logged only when no errors were reported.
+        /// Like StartService, success is logged only when no errors were reported.
         /// </summary>
         public void StopService(string serviceName)
         {

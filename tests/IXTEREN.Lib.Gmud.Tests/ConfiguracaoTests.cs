@@ -59,7 +59,7 @@ public class ConfiguracaoTests
         Assert.Equal(("", "v4.0", ""), ((string?)cenario.Pool("PoolAcessoCartao")["managedRuntimeVersion"],
             (string?)cenario.Pool("PoolFrontCartao")["managedRuntimeVersion"], (string?)cenario.Pool("PoolQiTech")["managedRuntimeVersion"]));
         Assert.Equal(3, Directory.GetFiles(cenario.Pasta("estado-windows/pools")).Length);
-        Assert.Equal($"IXTEREN Lanlalor - Serviços LanlaLor {cenario.Pasta("bpo/BPO.Servicos.exe")} userbks_app",
+        Assert.Equal($"IXTEREN Lanlalor - Serviços LanlaLor \"{cenario.Pasta("bpo/BPO.Servicos.exe")}\" userbks_app",
             cenario.Ler("$s = Get-Service -Name 'BPO.Servicos'; \"$($s.DisplayName) $($s.BinaryPathName) $($s.UserName)\""));
     }
 

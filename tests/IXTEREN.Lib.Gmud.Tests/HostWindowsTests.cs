@@ -14,10 +14,10 @@ public class HostWindowsTests
     {
         using var cenario = new Cenario(Sigla.Clientes.J17DIFERENCIADO);
 
-        cenario.Servicos.CreateService("BPO.Servicos", "BPO", "Serviços", "/bpo/a/BPO.Servicos.exe", "userbks_app", "senha".ToSecureString());
+        cenario.Servicos.CreateService("BPO.Servicos", "BPO", "Serviços", "/Program Files/BPO/BPO.Servicos.exe", "userbks_app", "senha".ToSecureString());
         cenario.Servicos.CreateService("BPO.Servicos", "BPO", "Serviços", "/bpo/b/BPO.Servicos.exe", "outro", "senha".ToSecureString());
         Assert.True(cenario.Servicos.ServiceExists("BPO.Servicos"));
-        Assert.Equal("/bpo/a/BPO.Servicos.exe userbks_app", cenario.Ler("$s = Get-Service -Name 'BPO.Servicos'; \"$($s.BinaryPathName) $($s.UserName)\""));
+        Assert.Equal("\"/Program Files/BPO/BPO.Servicos.exe\" userbks_app", cenario.Ler("$s = Get-Service -Name 'BPO.Servicos'; \"$($s.BinaryPathName) $($s.UserName)\""));
 
         cenario.Servicos.StartService("BPO.Servicos");
         Assert.Equal("Running", cenario.Ler("(Get-Service -Name 'BPO.Servicos').Status"));
@@ -25,6 +25,8 @@ public class HostWindowsTests
         Assert.Equal("Stopped", cenario.Ler("(Get-Service -Name 'BPO.Servicos').Status"));
         Assert.Contains("Information: Serviço 'BPO.Servicos' parado com sucesso.", cenario.Log.Mensagens);
         Assert.False(cenario.Servicos.ServiceExists("Outro.Servico"));
+        cenario.Servicos.StartService("Outro.Servico");
+        Assert.DoesNotContain(cenario.Log.Mensagens, m => m.Contains("'Outro.Servico' iniciado com sucesso"));
     }
 
     [Fact]
