@@ -10,23 +10,20 @@ namespace IXTEREN.Lib.Gmud.Helpers
     {
         public static int RunFromDir(string diretorioJDSQL, string diretorioExecucao,  string options, ILogger logger)
         {
-            // The execution directory is appended unquoted after -P, so a path containing spaces
-            // splits into separate arguments.
-            return RunProcess(logger, Path.Combine(diretorioJDSQL, "JD.SQL.exe"), options + " -P " + diretorioExecucao);
+            // The execution directory is its own argument after -P, so a path with spaces stays whole.
+            return RunProcess(logger, Path.Combine(diretorioJDSQL, "JD.SQL.exe"), options, "-P", diretorioExecucao);
         }
 
         /// <summary>
         /// Output and error streams are read asynchronously so that neither pipe fills up and
         /// stalls the child process. The tool's exit code is returned unchanged.
         /// </summary>
-        private static int RunProcess(ILogger logger, string fileName, string arguments)
+        private static int RunProcess(ILogger logger, string fileName, params string[] arguments)
         {
             logger.LogDebug("JD.SQL FileName: {0}", fileName);
-            logger.LogDebug("JD.SQL args: {0}", arguments);
-            var startInfo = new ProcessStartInfo
+            logger.LogDebug("JD.SQL args: {0}", string.Join(" ", arguments));
+            var startInfo = new ProcessStartInfo(fileName, arguments)
             {
-                FileName = fileName,
-                Arguments = arguments,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,

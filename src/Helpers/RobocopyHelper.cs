@@ -4,8 +4,8 @@ using System.Diagnostics;
 namespace IXTEREN.Lib.Gmud.Helpers
 {
     /// <summary>
-    /// Runs robocopy and logs its output. The exit code is not checked, and robocopy uses nonzero
-    /// codes even for successful copies.
+    /// Runs robocopy and logs its output. Robocopy uses nonzero codes even for successful copies;
+    /// only a code of 8 or more means that the copy failed.
     /// </summary>
     public static class RobocopyHelper
     {
@@ -14,7 +14,7 @@ namespace IXTEREN.Lib.Gmud.Helpers
             var startInfo = new ProcessStartInfo
             {
                 FileName = "robocopy",
-                Arguments = $"{source} {destination} {options}",
+                Arguments = $"{EntreAspas(source)} {EntreAspas(destination)} {options}",
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
@@ -41,6 +41,20 @@ namespace IXTEREN.Lib.Gmud.Helpers
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             process.WaitForExit();
+
+            if (process.ExitCode >= 8)
+            {
+                throw new IOException($"Robocopy falhou com código {process.ExitCode} ao copiar '{source}' para '{destination}'.");
+            }
+        }
+
+        /// <summary>
+        /// Quotes a path so that its spaces do not split it; a trailing backslash is doubled so that
+        /// it does not escape the closing quote.
+        /// </summary>
+        private static string EntreAspas(string caminho)
+        {
+            return $"\"{caminho}{(caminho.EndsWith('\\') ? "\\" : string.Empty)}\"";
         }
     }
 }

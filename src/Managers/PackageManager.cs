@@ -227,7 +227,7 @@ namespace IXTEREN.Lib.Gmud.Managers
             var extractedSubFolderName = Path.Combine(extractPath, packageName);
 
             _logger.LogDebug("ZipFilePath: {ZipFilePath} - ExtractPath: {ExtractPath}", path, extractPath);
-            ZipFile.ExtractToDirectory(path, extractPath);
+            ZipFile.ExtractToDirectory(path, extractPath, true);
             _logger.LogInformation("Fim extração do arquivo");
 
 
@@ -268,10 +268,13 @@ namespace IXTEREN.Lib.Gmud.Managers
                     case ProdutoIXTEREN.Menu_FrontOffice:
                         fileVersionInfo = GetDllProductInfo(Path.Combine(path, "bin", produto.Value.ToDefaultValue() + ".dll"));
                         break;
-                    // Api -> ProductName é "Api", ProductVersion deve ser o mesmo que a versão do arquivo informado
+                    // Api e BPO.Servicos -> DLL na raiz do pacote, ProductName deve ser o mesmo que o valor do enum, ProductVersion deve ser o mesmo que a versão do arquivo informado
                     case ProdutoIXTEREN.WebApiQITech:
                     case ProdutoIXTEREN.WebApiJwt:
+                    case ProdutoIXTEREN.WebApiFGTS:
                     case ProdutoIXTEREN.WebApiConsignado:
+                    case ProdutoIXTEREN.WebApi_BackOffice:
+                    case ProdutoIXTEREN.BPOServico:
                         fileVersionInfo = GetDllProductInfo(Path.Combine(path, produto.Value.ToDefaultValue() + ".dll"));
                         break;
                     default:
@@ -478,6 +481,7 @@ namespace IXTEREN.Lib.Gmud.Managers
                 case ProdutoIXTEREN.WebApiJwt:
                 case ProdutoIXTEREN.WebApiFGTS:
                 case ProdutoIXTEREN.WebApiConsignado:
+                case ProdutoIXTEREN.WebApi_BackOffice:
                 case ProdutoIXTEREN.BPOServico:
 
                     var options2 = $"/E /XO /Z";
@@ -610,6 +614,7 @@ namespace IXTEREN.Lib.Gmud.Managers
                 case ProdutoIXTEREN.WebApiJwt:
                 case ProdutoIXTEREN.WebApiFGTS:
                 case ProdutoIXTEREN.WebApiConsignado:
+                case ProdutoIXTEREN.WebApi_BackOffice:
                 case ProdutoIXTEREN.BPOServico:
                     binPath = path;
                     break;

@@ -100,10 +100,12 @@ public class InstalacaoTests
         Directory.CreateDirectory(cenario.Pasta("recebidos"));
         ZipHelper.CreateZipFromDirectory(pasta, zip);
 
-        Assert.True(Instalar(cenario, new Opcoes(zip), cenario.Pacotes.ValidateZipFileAndExtractPackage(zip)));
+        var pacote = cenario.Pacotes.ValidateZipFileAndExtractPackage(zip);
+        Assert.True(Instalar(cenario, new Opcoes(zip), pacote));
 
         Assert.Equal("1.0.0.0", Versao(cenario.Pasta("front/bin/WebAppFrontCartao.dll")));
         Assert.True(File.Exists(cenario.Pasta("front/Web.config")));
+        Assert.Equal(pacote, cenario.Pacotes.ValidateZipFileAndExtractPackage(zip));
     }
 
     [Fact]
@@ -124,29 +126,59 @@ public class InstalacaoTests
     }
 
     [Fact]
-    public void BpoServicos_ParaOServicoCopiaEIniciaDeNovo()
+    public void BpoServicos_ZipEmPastasComEspaco_ParaOServicoCopiaEIniciaDeNovo()
     {
         using var cenario = new Cenario(Sigla.Clientes.J17DIFERENCIADO);
-        cenario.Ambiente.DiretorioBPOServicos = cenario.Pasta("bpo");
-        EscreverDll(cenario.Pasta("bpo/BPO.Servicos.dll"), "BPO.Servicos", "1.0.0.0");
-        File.WriteAllText(cenario.Pasta("bpo/appsettings.json"), "local");
-        cenario.Servicos.CreateService("BPO.Servicos", "BPO", "Serviços", cenario.Pasta("bpo/BPO.Servicos.exe"), "", null!);
+        cenario.Ambiente.DiretorioGMUD = cenario.Pasta("gmud bpo");
+        cenario.Ambiente.DiretorioBPOServicos = cenario.Pasta("BPO Servicos");
+        EscreverDll(cenario.Pasta("BPO Servicos/BPO.Servicos.dll"), "BPO.Servicos", "1.0.0.0");
+        // Installed before the package was made: a zip keeps times to 2 s, and /XO skips older files.
+        File.SetLastWriteTime(cenario.Pasta("BPO Servicos/BPO.Servicos.dll"), DateTime.Now.AddDays(-1));
+        File.WriteAllText(cenario.Pasta("BPO Servicos/appsettings.json"), "local");
+        cenario.Servicos.CreateService("BPO.Servicos", "BPO", "Serviços", cenario.Pasta("BPO Servicos/BPO.Servicos.exe"), "", null!);
         cenario.Servicos.StartService("BPO.Servicos");
         var pasta = Pacote(cenario, "BPO.Servicos-J17DIFERENCIADO-v2.0.0.0-HML", ProdutoIXTEREN.BPOServico, "2.0.0.0", "", "appsettings.json", "BPO.Servicos.exe");
+        var zip = cenario.Pasta("BPO.Servicos-2.0.0.0-HML.zip");
+        ZipHelper.CreateZipFromDirectory(pasta, zip);
         var log = cenario.Log;
         log.Mensagens.Clear();
 
-        Assert.True(Instalar(cenario, new Opcoes(pasta) { Backup = true, RestartPool = true }, cenario.Pacotes.ValidateDirectory(pasta)));
+        Assert.True(Instalar(cenario, new Opcoes(zip) { Backup = true, RestartPool = true }, cenario.Pacotes.ValidateZipFileAndExtractPackage(zip)));
 
-        Assert.Equal("2.0.0.0", Versao(cenario.Pasta("bpo/BPO.Servicos.dll")));
-        Assert.True(File.Exists(cenario.Pasta("bpo/BPO.Servicos.exe")));
-        Assert.Equal("local", File.ReadAllText(cenario.Pasta("bpo/appsettings.json")));
+        Assert.Equal("2.0.0.0", Versao(cenario.Pasta("BPO Servicos/BPO.Servicos.dll")));
+        Assert.True(File.Exists(cenario.Pasta("BPO Servicos/BPO.Servicos.exe")));
+        Assert.Equal("local", File.ReadAllText(cenario.Pasta("BPO Servicos/appsettings.json")));
         Assert.Single(Directory.GetFiles(cenario.Ambiente.DiretorioGMUD_Backup, "BPO.Servicos-1.0.0.0_*.zip"));
         Assert.True(log.Indice("Invoking script: Stop-") is >= 0 and var parado && parado < log.Indice("Inicio cópia arquivos"));
         Assert.True(log.Indice("Termino cópia arquivos") < log.Indice("Invoking script: Start"));
         Assert.Equal("Running", cenario.Ler("(Get-Service -Name 'BPO.Servicos').Status"));
-        Assert.Contains($"Debug: JD.SQL -C -P {cenario.Pasta("bpo")}", log.Mensagens);
+        Assert.Contains($"Debug: JD.SQL -C -P {cenario.Pasta("BPO Servicos")}", log.Mensagens);
         Assert.DoesNotContain(log.Mensagens, m => m.StartsWith("Debug: JD.SQL -A"));
+    }
+
+    [Fact]
+    public void WebApiRela_ValidaEInstalaComoAsOutrasApis()
+    {
+        using var cenario = new Cenario(Sigla.Clientes.J17INSS);
+        cenario.Ambiente.DiretorioWebApiRela = Directory.CreateDirectory(cenario.Pasta("rela")).FullName;
+        var pasta = Pacote(cenario, "WebApiRela-J17INSS-v1.0.0.0-HML", ProdutoIXTEREN.WebApi_BackOffice, "1.0.0.0", "", "appsettings.json");
+        var zip = cenario.Pasta("WebApiRela-1.0.0.0-HML.zip");
+        ZipHelper.CreateZipFromDirectory(pasta, zip);
+
+        Assert.True(Instalar(cenario, new Opcoes(zip), cenario.Pacotes.ValidateZipFileAndExtractPackage(zip)));
+
+        Assert.Equal("1.0.0.0", Versao(cenario.Pasta("rela/WebApiRela.dll")));
+        Assert.Contains($"Debug: JD.SQL -C -P {cenario.Pasta("rela")}", cenario.Log.Mensagens);
+    }
+
+    [Fact]
+    public void Copia_QueFalha_NaoTerminaComoSucesso()
+    {
+        using var cenario = FrontCartao(Sigla.Clientes.J17DIFERENCIADO);
+        var ausente = cenario.Pasta("pacotes/WebAppFrontCartao-J17DIFERENCIADO-v1.0.0.0-HML");
+
+        Assert.Throws<IOException>(() => Instalar(cenario, new Opcoes(ausente), (ausente, ProdutoIXTEREN.FrontOfficeCartao)));
+        Assert.DoesNotContain(cenario.Log.Mensagens, m => m.StartsWith("Debug: JD.SQL"));
     }
 
     [Fact]
