@@ -24,12 +24,15 @@ public class DoctorService : IDoctorService
     private readonly AppSettings _appSettings;
     private readonly IUserInputService _userInputService;
     private readonly ILogger<DoctorService> _logger;
-    private readonly Ambiente _ambiente;
     /// <summary>
-    /// A single result object reused for every validation this instance runs. An invalid state or
-    /// errors from one call are still present on the next call, because nothing here resets them.
+    /// The current environment, read on each use, so a later SetAmbienteAtual on the Ambientes
+    /// list changes which environment this service checks.
     /// </summary>
-    private readonly AppSettingsConfigInfo _appSettingsConfigInfo = new();
+    private Ambiente _ambiente => _appSettings.AmbienteAtual;
+    /// <summary>
+    /// The result of the validation in progress; each ValidarConfigBpoServicos call starts a new one.
+    /// </summary>
+    private AppSettingsConfigInfo _appSettingsConfigInfo = new();
 
     /// <summary>
     /// Inicializa uma nova instância da classe <see cref="DoctorService"/>.
@@ -46,10 +49,6 @@ public class DoctorService : IDoctorService
         _appSettings = appSettings ?? throw new ArgumentNullException(nameof(appSettings));
         _userInputService = userInputService ?? throw new ArgumentNullException(nameof(userInputService));
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
-
-        // The current environment is captured once, at construction. A later SetAmbienteAtual on
-        // the Ambientes list does not change which environment this service checks.
-        _ambiente = _appSettings.AmbienteAtual;
     }
 
     /// <summary>
@@ -154,6 +153,8 @@ public class DoctorService : IDoctorService
     /// <returns>Informações sobre a validade da configuração.</returns>
     public AppSettingsConfigInfo ValidarConfigBpoServicos(string path)
     {
+        _appSettingsConfigInfo = new();
+
         // Order matters: the base check must succeed before deserialising, because it is what
         // loads the file content that the deserialisation below reads.
         ExecutaValidacaoBase(path);

@@ -24,7 +24,11 @@ public class GmudService : IInstallService
     private readonly WindowsServiceManager _windowsServiceManager;
     private readonly DownloadManager _downloadManager;
     private readonly PackageManager _packageManager;
-    private readonly Ambiente _ambiente;
+    /// <summary>
+    /// The current environment, read on each use, so ConfigurarProdutos works on the one that
+    /// InstallAsync or the caller chose last.
+    /// </summary>
+    private Ambiente _ambiente => _appSettings.AmbienteAtual;
 
     /// <summary>
     /// Inicializa uma nova instância da classe <see cref="GmudService"/>.
@@ -56,10 +60,6 @@ public class GmudService : IInstallService
         _windowsServiceManager = windowsServiceManager ?? throw new ArgumentNullException(nameof(windowsServiceManager));
         _downloadManager = downloadManager ?? throw new ArgumentNullException(nameof(downloadManager));
         _packageManager = packageManager ?? throw new ArgumentNullException(nameof(packageManager));
-        // Captured at construction, before InstallAsync picks an environment, so
-        // ConfigurarProdutos works on whatever environment was current at the time this service
-        // was created.
-        _ambiente = appSettings.AmbienteAtual;
     }
 
     /// <summary>

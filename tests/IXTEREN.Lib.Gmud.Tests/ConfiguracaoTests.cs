@@ -97,13 +97,17 @@ public class ConfiguracaoTests
         using var cenario = new Cenario(Sigla.Clientes.Lanlalor);
         cenario.Ambiente.DiretorioJDSQL = null;
         cenario.Entrada = new Respostas(p => cenario.Pasta("x"));
+        // Made before the environment is chosen, as InstallAsync chooses it after construction.
+        cenario.AppSettings.Ambientes.Atual = new();
         var gmud = new GmudService(cenario.AppSettings, cenario.Iis, cenario.Servicos, cenario.Entrada,
             new DoctorService(cenario.AppSettings, cenario.Entrada, cenario.Log.De<DoctorService>()), cenario.Log.De<GmudService>(),
             new DownloadManager(new HttpClient(cenario.Servidor), cenario.Log.De<DownloadManager>()), cenario.Pacotes);
+        cenario.AppSettings.Ambientes.Atual = cenario.Ambiente;
 
         gmud.ConfigurarProdutos();
 
         Assert.Equal(["WebAppAcessoCartao", "WebAppFrontCartao", "BPOServicos", "UDLs", "JD.SQL"],
             cenario.Entrada.Perguntas.Select(p => p.Split(' ')[^2].TrimEnd(':')));
+        Assert.Equal(cenario.Pasta("x"), cenario.Ambiente.DiretorioJDSQL);
     }
 }

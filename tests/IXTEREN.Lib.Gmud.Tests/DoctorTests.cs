@@ -13,8 +13,12 @@ public class DoctorTests
         using var cenario = new Cenario(Sigla.Clientes.J17DIFERENCIADO);
         (cenario.Ambiente.DiretorioJDSQL, cenario.Ambiente.NomeServicoBPOServicos) = (null, null);
         cenario.Ambiente.DiretorioWebAppFrontCartao = cenario.Raiz;
+        // Made before the environment is chosen, as a caller may make it.
+        cenario.AppSettings.Ambientes.Atual = new();
+        var doctor = Doctor(cenario);
+        cenario.AppSettings.Ambientes.Atual = cenario.Ambiente;
 
-        Doctor(cenario).Escanear();
+        doctor.Escanear();
 
         Assert.Contains("Information: Cliente: J17DIFERENCIADO", cenario.Log.Mensagens);
         Assert.Equal(["DiretorioWebAppAcessoCartao", "DiretorioWebAppBackCartao", "DiretorioBPOServicos", "NomeServicoBPOServicos", "DiretorioUDLs", "DiretorioJDSQL"],
@@ -42,5 +46,19 @@ public class DoctorTests
         Assert.Equal(erros.Length == 0, resultado.Valido);
         Assert.Equal(erros.Length, resultado.Erros.Count);
         Assert.All(erros.Zip(resultado.Erros), par => Assert.StartsWith(par.First, par.Second));
+    }
+
+    [Fact]
+    public void ValidarConfigBpoServicos_MesmaInstancia_NaoGuardaOResultadoAnterior()
+    {
+        using var cenario = new Cenario(Sigla.Clientes.J17DIFERENCIADO);
+        File.WriteAllText(cenario.Pasta("appsettings.json"), $"{{\"DiretorioUdls\": \"{cenario.Raiz.Replace("\\", "\\\\")}\", \"Produto\": 1}}");
+        var doctor = Doctor(cenario);
+
+        Assert.False(doctor.ValidarConfigBpoServicos(cenario.Pasta("nao-existe.json")).Valido);
+        var resultado = doctor.ValidarConfigBpoServicos(cenario.Pasta("appsettings.json"));
+
+        Assert.True(resultado.Valido);
+        Assert.Empty(resultado.Erros);
     }
 }
