@@ -47,6 +47,8 @@ namespace IXTEREN.Lib.Gmud.Managers
                 ps.AddScript("Set-ExecutionPolicy Unrestricted -Scope Process -Force");
                 ps.Invoke();
                 ps.Commands.Clear();
+                // The execution policy's errors are cleared, so only the imports' errors are logged.
+                ps.Streams.ClearStreams();
                 // ServerManager is always imported because Install-WindowsFeature comes from it;
                 // any extra modules are added after it in the same invocation.
                 ps.AddScript("Import-Module ServerManager");
@@ -55,6 +57,10 @@ namespace IXTEREN.Lib.Gmud.Managers
                     ps.AddScript($"Import-Module {module}");
                 }
                 ps.Invoke();
+                foreach (var error in ps.Streams.Error)
+                {
+                    _logger.LogError("Erro ao importar módulo: {Erro}", error);
+                }
             }
 
             return runspace;
@@ -136,15 +142,15 @@ namespace IXTEREN.Lib.Gmud.Managers
         }
 
         /// <summary>
-        /// Opens a new runspace with these modules and switches to it; the previous runspace is not
-        /// closed here.
+        /// Opens a new runspace with these modules and switches to it; the previous runspace is
+        /// then closed and released.
         /// </summary>
         public void ImportModules(params string[] modulesName)
         {
-
+            var anterior = _runspace;
             _runspace = CreateRunspace(modulesName);
             _powershell.Runspace = _runspace;
-
+            anterior.Dispose();
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace IXTEREN.Lib.Gmud.Managers
                     return;
                 }
 
-                var newUser = new UserPrincipal(context);
+                using var newUser = new UserPrincipal(context);
                 newUser.DisplayName = "User " + _appSettings.AmbienteAtual.SiglaCliente + " App IXTEREN";
                 newUser.Name = username;
                 // The service account password is set never to expire, so services running under
@@ -103,18 +103,21 @@ namespace IXTEREN.Lib.Gmud.Managers
             {
                 using (PrincipalContext context = new PrincipalContext(ContextType.Machine))
                 {
-                    UserPrincipal user = UserPrincipal.FindByIdentity(context, userName);
+                    using UserPrincipal user = UserPrincipal.FindByIdentity(context, userName);
 
                     if (user != null)
                     {
-                        var groups = user.GetGroups();
+                        using var groups = user.GetGroups();
 
                         foreach (Principal group in groups)
                         {
-                            if (group.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid))
+                            using (group)
                             {
-                                isAdmin = true;
-                                break;
+                                if (group.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid))
+                                {
+                                    isAdmin = true;
+                                    break;
+                                }
                             }
                         }
                     }
