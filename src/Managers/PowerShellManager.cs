@@ -72,12 +72,14 @@ namespace IXTEREN.Lib.Gmud.Managers
         /// </summary>
         public void InstallWindowsFeature(string featureName, string options = "")
         {
-            _powershell.Commands.Clear();
-            _powershell.AddScript($"Install-WindowsFeature -Name {featureName} {options}");
             try
             {
-                _powershell.Invoke();
-                _logger.LogInformation("Successfully installed Windows feature: {FeatureName}", featureName);
+                // Success is logged only when the cmdlet reported no errors; ExecuteScript logs them.
+                ExecuteScript($"Install-WindowsFeature -Name {featureName} {options}", out bool hadErros);
+                if (!hadErros)
+                {
+                    _logger.LogInformation("Successfully installed Windows feature: {FeatureName}", featureName);
+                }
             }
             catch (Exception ex)
             {

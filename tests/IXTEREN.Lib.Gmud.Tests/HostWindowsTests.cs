@@ -47,6 +47,9 @@ public class HostWindowsTests
         Assert.Equal("Stopped", cenario.Ler("(Get-WebAppPoolState -Name 'PoolAcessoCartao').Value"));
         cenario.Iis.StartPool("PoolAcessoCartao");
         Assert.Equal("Started", cenario.Ler("(Get-WebAppPoolState -Name 'PoolAcessoCartao').Value"));
+
+        cenario.PowerShell.InstallWindowsFeature("Web-Server", "-OpcaoInexistente");
+        Assert.DoesNotContain(cenario.Log.Mensagens, m => m.Contains("Successfully installed"));
     }
 
     [Fact]
