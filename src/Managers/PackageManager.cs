@@ -117,17 +117,17 @@ namespace IXTEREN.Lib.Gmud.Managers
         {
             _logger.LogDebug("Path: {Path}", path);
 
-            var solutionName = Path.GetFileName(path.TrimEnd(Path.DirectorySeparatorChar));
+            var packageName = Path.GetFileName(path.TrimEnd(Path.DirectorySeparatorChar));
 
-            if (!PathValidator.ValidateDirectory(solutionName, out string client, out string clientName, out string version, out string branch))
+            if (!PathValidator.ValidateDirectory(packageName, out string client, out string solutionName, out string version, out string branch))
             {
                 _logger.LogError("Diretório inválido {Path}.", path);
                 throw new InvalidDataException($"Diretório inválido {path}.");
             }
 
-            ProdutoIXTEREN? produto = GetProductType(clientName);
+            ProdutoIXTEREN? produto = GetProductType(solutionName);
 
-            _logger.LogDebug("Dir: {LastDir} | ClientName: {ClientName} | SolutionName: {SolutionName} | Version: {Version} | Branch: {Branch} | Produto: {Produto}", solutionName, client, clientName, version, branch, produto?.ToString());
+            _logger.LogDebug("Dir: {LastDir} | ClientName: {ClientName} | SolutionName: {SolutionName} | Version: {Version} | Branch: {Branch} | Produto: {Produto}", packageName, client, solutionName, version, branch, produto?.ToString());
 
             return (path, produto);
         }
@@ -314,19 +314,19 @@ namespace IXTEREN.Lib.Gmud.Managers
 
         internal bool Install(string path, ProdutoIXTEREN produto)
         {
-            var solutionName = Path.GetFileName(path.TrimEnd([Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar]));
+            var packageName = Path.GetFileName(path.TrimEnd([Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar]));
 
-            if (!PathValidator.ValidateDirectory(solutionName, out string client, out string clientName, out string version, out string branch))
+            if (!PathValidator.ValidateDirectory(packageName, out string client, out string solutionName, out string version, out string branch))
             {
                 _logger.LogError("Formato do diretório do pacote é inválido.");
-                _logger.LogDebug("Path {0}", solutionName);
+                _logger.LogDebug("Path {0}", packageName);
                 return false;
             }
 
 
             _logger.LogInformation("Inicio instalação do produto {Produto}", produto.ToDescription());
 
-            var backupName = string.Empty;
+            var poolName = string.Empty;
 
             var productPath = GetProductPath(produto);
             if (string.IsNullOrWhiteSpace(productPath))
@@ -344,7 +344,7 @@ namespace IXTEREN.Lib.Gmud.Managers
                 productDLLPath = GetProductFullPath(produto);
             }
 
-            var stopPool = _installOptions.RestartPool.HasValue && _installOptions.RestartPool.Value && (clientName.ToUpper().Contains("WEBAPP") || clientName.ToUpper().Contains("WEBAPI"));
+            var stopPool = _installOptions.RestartPool.HasValue && _installOptions.RestartPool.Value && (solutionName.ToUpper().Contains("WEBAPP") || solutionName.ToUpper().Contains("WEBAPI"));
             var createBackup = _installOptions.Backup.HasValue && _installOptions.Backup.Value && !install;
             var isWorkerServices = produto == ProdutoIXTEREN.BPOServico;
 
@@ -352,13 +352,13 @@ namespace IXTEREN.Lib.Gmud.Managers
             {
                 if (stopPool)
                 {
-                    backupName = GetProductPool(produto);
+                    poolName = GetProductPool(produto);
 
-                    if (!string.IsNullOrEmpty(backupName))
+                    if (!string.IsNullOrEmpty(poolName))
                     {
-                        _logger.LogInformation("Parando pool {Pool}", backupName);
+                        _logger.LogInformation("Parando pool {Pool}", poolName);
 
-                        _iisManager.StopPool(backupName);
+                        _iisManager.StopPool(poolName);
                     }
 
                 }
@@ -402,7 +402,7 @@ namespace IXTEREN.Lib.Gmud.Managers
             {
                 if (stopPool)
                 {
-                    _iisManager.StartPool(backupName);
+                    _iisManager.StartPool(poolName);
                 }
 
                 if (isWorkerServices)
@@ -411,7 +411,7 @@ namespace IXTEREN.Lib.Gmud.Managers
                 }
             }
 
-            CriarProcedures(produto, clientName.ToUpper().Contains("WEBAPP"));
+            CriarProcedures(produto, solutionName.ToUpper().Contains("WEBAPP"));
 
 
             return true;
@@ -484,13 +484,13 @@ namespace IXTEREN.Lib.Gmud.Managers
                 case ProdutoIXTEREN.WebApi_BackOffice:
                 case ProdutoIXTEREN.BPOServico:
 
-                    var options2 = $"/E /XO /Z";
+                    var apiOptions = $"/E /XO /Z";
                     if (!install)
                     {
-                        options2 += $" /XF appsettings.*";
+                        apiOptions += $" /XF appsettings.*";
                     }
 
-                    return options2;
+                    return apiOptions;
                 default:
                     throw new NotImplementedException();
             }
