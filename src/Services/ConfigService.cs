@@ -242,13 +242,13 @@ public class ConfigService(
     }
 
     /// <summary>
-    /// r marks a retry after a password mismatch and only suppresses the opening recommendation. A
+    /// novaTentativa marks a retry after a password mismatch and only suppresses the opening recommendation. A
     /// retry reuses the user name already set, so only the password is asked again, with no limit
     /// on attempts.
     /// </summary>
-    private void CriarUsuario(bool r = false)
+    private void CriarUsuario(bool novaTentativa = false)
     {
-        if (!r)
+        if (!novaTentativa)
         {
             _logger.LogInformation("É recomendável a criação de um usuário comum para executar os aplicativos LANLALOR.");
         }

@@ -55,7 +55,7 @@ namespace IXTEREN.Lib.Gmud.Validators
 
                 // Only reached once the client is known to be valid. The parsed client must also
                 // be Lanlalor.
-                if (valid && !(clientName.TryParseCliente(out var branchLetter) && branchLetter is Clientes.Lanlalor))
+                if (valid && !(clientName.TryParseCliente(out var cliente) && cliente is Clientes.Lanlalor))
                     valid = false;
 
                 return valid;
