@@ -10,8 +10,7 @@ namespace IXTEREN.Lib.Gmud.Helpers
     {
         public static bool IsValidProduct(string nomeProdutoIXTEREN)
         {
-            bool parseOk;
-            var produto = TryParseProduto(nomeProdutoIXTEREN, out parseOk);
+            TryParseProduto(nomeProdutoIXTEREN, out bool parseOk);
             return parseOk;
         }
         public static JD.ProdutoIXTEREN? TryParseProduto(string nomeProdutoIXTEREN, out bool parsed)
