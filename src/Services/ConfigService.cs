@@ -86,8 +86,8 @@ public class ConfigService(
             }
 
             _ambiente = ambiente;
-            // The current environment is marked before any step runs, presumably so collaborators
-            // that read the current environment from the settings see the one being configured.
+            // The current environment is marked before any step runs, so collaborators that read the
+            // current environment from the settings see the one being configured.
             _appSettings.Ambientes.SetAmbienteAtual(ambiente.Nome);
 
             _logger.LogInformation("Cliente: {Cliente}", Sigla.Cliente);

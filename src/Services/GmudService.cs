@@ -13,9 +13,6 @@ namespace IXTEREN.Lib.Gmud.Services;
 /// </summary>
 public class GmudService : IInstallService
 {
-    /// <summary>
-    /// Left non-readonly, although the code shown only ever assigns it in the constructor.
-    /// </summary>
     private AppSettings _appSettings;
     private readonly IUserInputService _userInputService;
     private readonly IDoctorService _doctorService;
